@@ -67,8 +67,8 @@ public class MonsterData
     private float stateStartTime;
     private float teleportCooldownTime = 90f;
     private MonsterPowerIndices? powerBeingUsed;
-    private LimitedFloat[] powerCooldowns = Enumerable.Range(0, 4).Select(_ => new LimitedFloat(1f)).ToArray();
-    private LimitedFloat sharedPowerCooldown = new LimitedFloat(1f);
+    private LimitedFloat[] powerCooldowns = Enumerable.Range(0, 4).Select(_ => new LimitedFloat(1f, 1f)).ToArray();
+    private LimitedFloat sharedPowerCooldown = new LimitedFloat(1f, 1f);
     private float sharedPowerCooldownTime = 5f;
     private BuffFloat classicPowerBuff = new BuffFloat(BuffTypes.MULTIPLIER, 1f);
     private BuffFloat classicStrengthBuff = new BuffFloat(BuffTypes.MULTIPLIER, 1f);
