@@ -35,14 +35,12 @@ namespace BetterCreatureAI.Tests
             Frames.Run(100);
             Assert.Equal(3f, mover.transform.position.z, 0);
             var stage = Stage.Build(bot: false);
-            AccessToolsSetPlayState(stage.Script, false);
+            HarmonyLib.AccessTools.Property(typeof(StageScript), nameof(StageScript.IsPlayState)).SetValue(stage.Script, false);
             var still = new GameObject("Mover").AddComponent<BotEntityMovement>();
             Creature.targetPosition(still) = new Vector3(0, 0, 3);
             Frames.Run(10);
             Assert.Equal(new Vector3(), still.transform.position);
         }
-
-        private static void AccessToolsSetPlayState(StageScript script, bool value) => HarmonyLib.AccessTools.Property(typeof(StageScript), "IsPlayState").SetValue(script, value);
 
         [Fact]
         public void PrioritizeSkipsGhostsAndDeadAndDropsTheTargetWhileCatching()
