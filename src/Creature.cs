@@ -31,7 +31,7 @@ namespace BetterCreatureAI
         /// time is distance divided by the speed difference, and the limit is Endurance.Value
         /// divided by 1/Resistance, which is Endurance times Resistance. For example, distance 10,
         /// monster speed 5 and survivor speed 3 give a time of 5, which is under a limit of 4 × 2 =
-        /// 8, so the result is true.
+        /// 8, so the result is true. A survivor at least as fast as the monster is never caught.
         /// </summary>
         public static bool Catch(MonsterBotEntityMovement __instance, SurvivorController targetSurvivor, float distance)
         {
@@ -45,15 +45,15 @@ namespace BetterCreatureAI
             // flashlight is off and FlashlightOffSlowdown is set.
             float survivorDecimal = targetSurvivor.Data.IsRunning ? GameGlobals.SurvivorRunSpeed(targetSurvivor.Data.Tiredness) * targetSurvivor.Data.Speed * (!targetSurvivor.Data.FlashlightOn && targetSurvivor.Data.FlashlightOffSlowdown ? 0.88f : 1.0f) : targetSurvivor.Data.Speed * (!targetSurvivor.Data.FlashlightOn && targetSurvivor.Data.FlashlightOffSlowdown ? 0.88f : 1.0f) * 2.3f;
             float time = distance / (monsterDecimal - survivorDecimal);
-            return time < (__instance.Controller.Data.Endurance.Value / (1f / __instance.Controller.Data.Resistance));
+            return monsterDecimal > survivorDecimal && time < (__instance.Controller.Data.Endurance.Value / (1f / __instance.Controller.Data.Resistance));
         }
         /// <summary>
         /// Measures walking distance rather than straight-line distance. It asks A* for a path and
         /// yields frame by frame until the path is done, then adds the leg from the start to the
         /// first waypoint and each leg between waypoints, and passes the total to callback. Callers
         /// must run it with StartCoroutine and wait on it before reading the value. For example,
-        /// waypoints (3,0,0) and (3,0,4) from (0,0,0) give 3 + 4 = 7, and a path with no waypoints
-        /// gives 0.
+        /// waypoints (3,0,0) and (3,0,4) from (0,0,0) give 3 + 4 = 7, and a failed path with no
+        /// waypoints gives infinity, so an unreachable survivor is never the closest.
         /// </summary>
         public static System.Collections.IEnumerator Distance(UnityEngine.Vector3 position, UnityEngine.Vector3 destination, System.Action<float> callback)
         {
@@ -68,7 +68,7 @@ namespace BetterCreatureAI
             {
                 distance += i == 0 ? UnityEngine.Vector3.Distance(position, path.vectorPath[i]) : UnityEngine.Vector3.Distance(path.vectorPath[i - 1], path.vectorPath[i]);
             }
-            callback(distance);
+            callback(path.vectorPath.Count > 0 ? distance : float.PositiveInfinity);
             yield break;
         }
         /// <summary>
@@ -220,7 +220,8 @@ namespace BetterCreatureAI
                             SurvivorController currentSurvivor = null;
                             // In the powerup hunt, the bot first waits for its current path to
                             // end. If the state is still unchanged, it walks to the nearest
-                            // compass item and waits again, then returns to NONE. Each wait also
+                            // compass item and waits again, then returns to NONE unless
+                            // Prioritize has switched it to pursuit. Each wait also
                             // stops on catching, teleporting or losing endurance.
                             if (state(__instance) == MonsterBotEntityMovement.MonsterStates.HUNTING_POWERUP)
                             {
@@ -238,7 +239,10 @@ namespace BetterCreatureAI
                                         yield return null;
                                     }
                                 }
-                                state(__instance) = MonsterBotEntityMovement.MonsterStates.NONE;
+                                if (state(__instance) == MonsterBotEntityMovement.MonsterStates.HUNTING_POWERUP)
+                                {
+                                    state(__instance) = MonsterBotEntityMovement.MonsterStates.NONE;
+                                }
                             }
                             // Pursuit repaths toward the target when the path has ended, when
                             // Prioritize has changed the target, or when the last path is older
@@ -297,10 +301,10 @@ namespace BetterCreatureAI
                                     }
                                     Pathfind(__instance, Pathfinding.ABPath.Construct(__instance.Controller.transform.position, targetDestination.Value));
                                     // Wandering yields until the path ends, the state changes, the
-                                    // monster catches, teleports or loses endurance, or either
-                                    // cooldown fills, so a ready teleport or compass interrupts
-                                    // it.
-                                    while (state(__instance) == MonsterBotEntityMovement.MonsterStates.NONE && currentPath(__instance) != null && !__instance.Controller.Data.IsCatchingOrTeleporting && !__instance.Controller.Data.IsLosingEndurance && !__instance.Controller.Data.CompassCooldown.IsMaxedOut && !__instance.Controller.Data.TeleportCooldown.IsMaxedOut)
+                                    // monster catches, teleports or loses endurance, the compass
+                                    // cooldown fills or a teleport is due as above, so a ready
+                                    // teleport or compass interrupts it.
+                                    while (state(__instance) == MonsterBotEntityMovement.MonsterStates.NONE && currentPath(__instance) != null && !__instance.Controller.Data.IsCatchingOrTeleporting && !__instance.Controller.Data.IsLosingEndurance && !__instance.Controller.Data.CompassCooldown.IsMaxedOut && !(__instance.Controller.Data.TeleportCooldown.IsMaxedOut && UnityEngine.Vector3.Distance(__instance.Controller.transform.position, __instance.Controller.GetNearestCatchableSurvivor(true, out _).transform.position) > 50f))
                                     {
                                         yield return null;
                                     }

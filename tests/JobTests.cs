@@ -147,6 +147,8 @@ namespace BetterCreatureAI.Tests
             var stage = Stage.Build();
             Assert.True(Creature.Catch(stage.Bot!, stage.Survivors[0], 10f));
             Assert.False(Creature.Catch(stage.Bot!, stage.Survivors[0], 1000f));
+            stage.Survivors[0].Data.Speed = 3f;
+            Assert.False(Creature.Catch(stage.Bot!, stage.Survivors[0], 10f));
         }
     }
 }

@@ -69,6 +69,13 @@ namespace BetterCreatureAI.Tests
             Frames.Run(2);
             Assert.Equal(States.HUNTING_POWERUP, Creature.state(near.Bot!));
             Assert.Equal(0f, near.Monster.Data.CompassCooldown.Value);
+            var hidden = Stage.Build();
+            hidden.Survivors.ForEach(s => s.Data.Stealth = 1e6f);
+            hidden.Monster.Data.TeleportCooldown.Value = 1f;
+            Frames.Run(2);
+            var wander = Creature.lastAssignedPath(hidden.Bot!);
+            Frames.Run(10);
+            Assert.Same(wander, Creature.lastAssignedPath(hidden.Bot!));
         }
 
         [Fact]
