@@ -84,6 +84,14 @@ namespace BetterCreatureAI
             lastPathUpdate(__instance) = UnityEngine.Time.time;
         }
         /// <summary>
+        /// An idle teleport is due when the teleport cooldown is full and the nearest catchable
+        /// survivor is over 50 units away.
+        /// </summary>
+        private static bool TeleportIsDue(MonsterBotEntityMovement __instance)
+        {
+            return __instance.Controller.Data.TeleportCooldown.IsMaxedOut && UnityEngine.Vector3.Distance(__instance.Controller.transform.position, __instance.Controller.GetNearestCatchableSurvivor(true, out _).transform.position) > 50f;
+        }
+        /// <summary>
         /// Target selection loop that runs for as long as a stage exists.
         /// </summary>
         public static System.Collections.IEnumerator Prioritize(MonsterBotEntityMovement __instance)
@@ -268,7 +276,7 @@ namespace BetterCreatureAI
                             {
                                 yield return null;
                                 UnityEngine.Vector3? targetDestination = null;
-                                if (__instance.Controller.Data.TeleportCooldown.IsMaxedOut && UnityEngine.Vector3.Distance(__instance.Controller.transform.position, __instance.Controller.GetNearestCatchableSurvivor(true, out _).transform.position) > 50f)
+                                if (TeleportIsDue(__instance))
                                 {
                                     __instance.Controller.Data.Teleport();
                                     __instance.Controller.Data.TeleportCooldown.Reset();
@@ -304,7 +312,7 @@ namespace BetterCreatureAI
                                     // monster catches, teleports or loses endurance, the compass
                                     // cooldown fills or a teleport is due as above, so a ready
                                     // teleport or compass interrupts it.
-                                    while (state(__instance) == MonsterBotEntityMovement.MonsterStates.NONE && currentPath(__instance) != null && !__instance.Controller.Data.IsCatchingOrTeleporting && !__instance.Controller.Data.IsLosingEndurance && !__instance.Controller.Data.CompassCooldown.IsMaxedOut && !(__instance.Controller.Data.TeleportCooldown.IsMaxedOut && UnityEngine.Vector3.Distance(__instance.Controller.transform.position, __instance.Controller.GetNearestCatchableSurvivor(true, out _).transform.position) > 50f))
+                                    while (state(__instance) == MonsterBotEntityMovement.MonsterStates.NONE && currentPath(__instance) != null && !__instance.Controller.Data.IsCatchingOrTeleporting && !__instance.Controller.Data.IsLosingEndurance && !__instance.Controller.Data.CompassCooldown.IsMaxedOut && !TeleportIsDue(__instance))
                                     {
                                         yield return null;
                                     }
