@@ -15,10 +15,10 @@ using UnityEngine;
 public static class Skills
 {
     /// <summary>
-    /// Movement is used only to choose the target and to host the distance coroutine. The monster
+    /// The movement component is used only to choose the target and to host the distance coroutine. The monster
     /// itself is always read from StageScript.Instance.
     /// </summary>
-    public static System.Collections.IEnumerator Initialize(MonsterBotEntityMovement Movement)
+    public static System.Collections.IEnumerator Initialize(MonsterBotEntityMovement movement)
     {
         // The loop, and with it the coroutine, ends once StageScript.Instance becomes null. This
         // is checked only at the top of each pass.
@@ -28,7 +28,7 @@ public static class Skills
             // need not be the target picked below.
             StageScript.Instance.Monster.GetNearestCatchableSurvivor(true, out float distance);
             MonsterController monster = StageScript.Instance.Monster;
-            SurvivorController target = Creature.targetSurvivor(Movement);
+            SurvivorController target = Creature.targetSurvivor(movement);
 
             // The light bulb needs no target, so it is considered even when no survivor is chosen.
             // Example of the time gate: a use duration of 3 s at cast speed 1.5 needs more than 2
@@ -50,7 +50,7 @@ public static class Skills
                 float visibility = target!.Data.CurrentMonsterVisibility;
                 // Waits for the distance coroutine to finish and hand back its result, so a pass
                 // takes this wait plus the half second at the end.
-                yield return Movement.StartCoroutine(Creature.Distance(monster!.transform.position, target!.transform.position, (float calculatedDistance) => flowDistance = calculatedDistance));
+                yield return movement.StartCoroutine(Creature.Distance(monster!.transform.position, target!.transform.position, (float calculatedDistance) => flowDistance = calculatedDistance));
 
                 // Fires only in the open band above 30 and below 50 units.
                 if (monster!.Data.CanUsePower(MonsterPowers.CUCKOO, out MonsterPowerIndices cuckoo) && (Time.time - Creature.stateStartTime(monster!.Data)) > GameGlobals.MonsterUsePowerDuration(MonsterPowers.CUCKOO) / monster!.Data.CastSpeed && flowDistance > 30 && flowDistance < 50)
@@ -58,7 +58,7 @@ public static class Skills
                     Creature.StartUsePower(monster!.Data, cuckoo);
                 }
 
-                if (monster!.Data.CanUsePower(MonsterPowers.LIGHT_GRENADE, out MonsterPowerIndices lightCluster) && (Time.time - Creature.stateStartTime(monster!.Data)) > GameGlobals.MonsterUsePowerDuration(MonsterPowers.LIGHT_GRENADE) / monster!.Data.CastSpeed)
+                if (monster!.Data.CanUsePower(MonsterPowers.LIGHT_GRENADE, out MonsterPowerIndices lightGrenade) && (Time.time - Creature.stateStartTime(monster!.Data)) > GameGlobals.MonsterUsePowerDuration(MonsterPowers.LIGHT_GRENADE) / monster!.Data.CastSpeed)
                 {
 
                     // Reach is ten times the flashlight range, scaled from 0.7 at an empty battery
@@ -69,18 +69,18 @@ public static class Skills
                     if (flowDistance <= 10f * ((float)target!.Data.FlashlightRange * Mathf.Lerp(0.7f, 1f, target!.Data.BatteryLife.Progress)) + 1 ||
                         (distance <= 10f * ((float)target!.Data.FlashlightRange * Mathf.Lerp(0.7f, 1f, target!.Data.BatteryLife.Progress)) + 1 && visibility > 0))
                     {
-                        Creature.StartUsePower(monster!.Data, lightCluster);
+                        Creature.StartUsePower(monster!.Data, lightGrenade);
                     }
                 }
 
-                if (monster!.Data.CanUsePower(MonsterPowers.LIGHT_BOMB, out MonsterPowerIndices LightingBomb) && (Time.time - Creature.stateStartTime(monster!.Data)) > GameGlobals.MonsterUsePowerDuration(MonsterPowers.LIGHT_BOMB) / monster!.Data.CastSpeed)
+                if (monster!.Data.CanUsePower(MonsterPowers.LIGHT_BOMB, out MonsterPowerIndices lightBomb) && (Time.time - Creature.stateStartTime(monster!.Data)) > GameGlobals.MonsterUsePowerDuration(MonsterPowers.LIGHT_BOMB) / monster!.Data.CastSpeed)
                 {
 
                     // Same reach test as the light grenade.
                     if (flowDistance <= 10f * ((float)target!.Data.FlashlightRange * Mathf.Lerp(0.7f, 1f, target!.Data.BatteryLife.Progress)) + 1 ||
                         (distance <= 10f * ((float)target!.Data.FlashlightRange * Mathf.Lerp(0.7f, 1f, target!.Data.BatteryLife.Progress)) + 1 && visibility > 0))
                     {
-                        Creature.StartUsePower(monster!.Data, LightingBomb);
+                        Creature.StartUsePower(monster!.Data, lightBomb);
                     }
                 }
 
@@ -99,12 +99,12 @@ public static class Skills
                     }
                 }
                 // Also held back while the monster is invulnerable.
-                if (monster!.Data.CanUsePower(MonsterPowers.JACKS_MINIONS, out MonsterPowerIndices members) && !monster!.Data.IsInvulnerable && (Time.time - Creature.stateStartTime(monster!.Data)) > GameGlobals.MonsterUsePowerDuration(MonsterPowers.JACKS_MINIONS) / monster!.Data.CastSpeed)
+                if (monster!.Data.CanUsePower(MonsterPowers.JACKS_MINIONS, out MonsterPowerIndices minions) && !monster!.Data.IsInvulnerable && (Time.time - Creature.stateStartTime(monster!.Data)) > GameGlobals.MonsterUsePowerDuration(MonsterPowers.JACKS_MINIONS) / monster!.Data.CastSpeed)
                 {
                     if (flowDistance <= 10f * ((float)target!.Data.FlashlightRange * Mathf.Lerp(0.7f, 1f, target!.Data.BatteryLife.Progress)) + 1 ||
                         (distance <= 10f * ((float)target!.Data.FlashlightRange * Mathf.Lerp(0.7f, 1f, target!.Data.BatteryLife.Progress)) + 1 && visibility > 0))
                     {
-                        Creature.StartUsePower(monster!.Data, members);
+                        Creature.StartUsePower(monster!.Data, minions);
                     }
                 }
 
@@ -119,12 +119,12 @@ public static class Skills
                 }
 
 
-                if (monster!.Data.CanUsePower(MonsterPowers.JACKS_SWAP, out MonsterPowerIndices position) && (Time.time - Creature.stateStartTime(monster!.Data)) > GameGlobals.MonsterUsePowerDuration(MonsterPowers.JACKS_SWAP) / monster!.Data.CastSpeed)
+                if (monster!.Data.CanUsePower(MonsterPowers.JACKS_SWAP, out MonsterPowerIndices swap) && (Time.time - Creature.stateStartTime(monster!.Data)) > GameGlobals.MonsterUsePowerDuration(MonsterPowers.JACKS_SWAP) / monster!.Data.CastSpeed)
                 {
                     if (flowDistance <= 10f * ((float)target!.Data.FlashlightRange * Mathf.Lerp(0.7f, 1f, target!.Data.BatteryLife.Progress)) + 1 ||
                         (distance <= 10f * ((float)target!.Data.FlashlightRange * Mathf.Lerp(0.7f, 1f, target!.Data.BatteryLife.Progress)) + 1 && visibility > 0))
                     {
-                        Creature.StartUsePower(monster!.Data, position);
+                        Creature.StartUsePower(monster!.Data, swap);
                     }
                 }
                 if (monster!.Data.CanUsePower(MonsterPowers.SHADOW_TELEPORT, out MonsterPowerIndices shadowTeleport) && (Time.time - Creature.stateStartTime(monster!.Data)) > GameGlobals.MonsterUsePowerDuration(MonsterPowers.SHADOW_TELEPORT) / monster!.Data.CastSpeed)
@@ -149,9 +149,9 @@ public static class Skills
             {
                 // Both escape powers need endurance at or below a tenth of its maximum: 8 of 100
                 // passes, 11 of 100 does not.
-                if (monster!.Data.CanUsePower(MonsterPowers.PAPER_STORM, out MonsterPowerIndices stunStorm) && (Time.time - Creature.stateStartTime(monster!.Data)) > GameGlobals.MonsterUsePowerDuration(MonsterPowers.PAPER_STORM) / monster!.Data.CastSpeed && (monster!.Data.Endurance.Value / monster!.Data.Endurance.MaxValue) <= 0.1f)
+                if (monster!.Data.CanUsePower(MonsterPowers.PAPER_STORM, out MonsterPowerIndices paperStorm) && (Time.time - Creature.stateStartTime(monster!.Data)) > GameGlobals.MonsterUsePowerDuration(MonsterPowers.PAPER_STORM) / monster!.Data.CastSpeed && (monster!.Data.Endurance.Value / monster!.Data.Endurance.MaxValue) <= 0.1f)
                 {
-                    Creature.StartUsePower(monster!.Data, stunStorm);
+                    Creature.StartUsePower(monster!.Data, paperStorm);
                 }
                 if (monster!.Data.CanUsePower(MonsterPowers.SPEED, out MonsterPowerIndices speed) && (Time.time - Creature.stateStartTime(monster!.Data)) > GameGlobals.MonsterUsePowerDuration(MonsterPowers.SPEED) / monster!.Data.CastSpeed && (monster!.Data.Endurance.Value / monster!.Data.Endurance.MaxValue) <= 0.1f)
                 {
@@ -182,9 +182,9 @@ public static class Skills
                 }
                 // This power and the haunt, jinn and house powers below wait until the nearest
                 // survivor is more than 50 units away.
-                if (monster!.Data.CanUsePower(MonsterPowers.TIMEOUT_TURN_ON, out MonsterPowerIndices timeOutToTurnOn) && (Time.time - Creature.stateStartTime(monster!.Data)) > GameGlobals.MonsterUsePowerDuration(MonsterPowers.TIMEOUT_TURN_ON) / monster!.Data.CastSpeed && distance > 50)
+                if (monster!.Data.CanUsePower(MonsterPowers.TIMEOUT_TURN_ON, out MonsterPowerIndices timeoutTurnOn) && (Time.time - Creature.stateStartTime(monster!.Data)) > GameGlobals.MonsterUsePowerDuration(MonsterPowers.TIMEOUT_TURN_ON) / monster!.Data.CastSpeed && distance > 50)
                 {
-                    Creature.StartUsePower(monster!.Data, timeOutToTurnOn);
+                    Creature.StartUsePower(monster!.Data, timeoutTurnOn);
                 }
                 // Needs both the nearest survivor and the nearest goal more than 30 units from the
                 // monster.
