@@ -35,7 +35,7 @@ namespace BetterCreatureAI
         /// </summary>
         public static bool Catch(MonsterBotEntityMovement __instance, SurvivorController targetSurvivor, float distance)
         {
-            float monsterDecimal = GameGlobals.MonsterWalkSpeed(__instance.Controller.Data.Speed,
+            float monsterSpeed = GameGlobals.MonsterWalkSpeed(__instance.Controller.Data.Speed,
             __instance.Controller.Data.IsLosingEndurance,
             __instance.Controller.Data.IsDizzy, __instance.Controller.Data.UnderDirectLight,
             __instance.Controller.Data.DizzySpeed, __instance.Controller.Data.IsInvisible,
@@ -43,9 +43,9 @@ namespace BetterCreatureAI
             // A running survivor's speed is the run speed for its Tiredness times its Speed;
             // otherwise it is Speed times 2.3. Either value is multiplied by 0.88 when the
             // flashlight is off and FlashlightOffSlowdown is set.
-            float survivorDecimal = targetSurvivor.Data.IsRunning ? GameGlobals.SurvivorRunSpeed(targetSurvivor.Data.Tiredness) * targetSurvivor.Data.Speed * (!targetSurvivor.Data.FlashlightOn && targetSurvivor.Data.FlashlightOffSlowdown ? 0.88f : 1.0f) : targetSurvivor.Data.Speed * (!targetSurvivor.Data.FlashlightOn && targetSurvivor.Data.FlashlightOffSlowdown ? 0.88f : 1.0f) * 2.3f;
-            float time = distance / (monsterDecimal - survivorDecimal);
-            return monsterDecimal > survivorDecimal && time < (__instance.Controller.Data.Endurance.Value / (1f / __instance.Controller.Data.Resistance));
+            float survivorSpeed = targetSurvivor.Data.IsRunning ? GameGlobals.SurvivorRunSpeed(targetSurvivor.Data.Tiredness) * targetSurvivor.Data.Speed * (!targetSurvivor.Data.FlashlightOn && targetSurvivor.Data.FlashlightOffSlowdown ? 0.88f : 1.0f) : targetSurvivor.Data.Speed * (!targetSurvivor.Data.FlashlightOn && targetSurvivor.Data.FlashlightOffSlowdown ? 0.88f : 1.0f) * 2.3f;
+            float time = distance / (monsterSpeed - survivorSpeed);
+            return monsterSpeed > survivorSpeed && time < (__instance.Controller.Data.Endurance.Value / (1f / __instance.Controller.Data.Resistance));
         }
         /// <summary>
         /// Measures walking distance rather than straight-line distance. It asks A* for a path and
@@ -113,8 +113,8 @@ namespace BetterCreatureAI
                     }
                     else
                     {
-                        // previousSurvivor holds the best candidate found so far in this scan.
-                        SurvivorController? previousSurvivor = null;
+                        // closestSurvivor holds the best candidate found so far in this scan.
+                        SurvivorController? closestSurvivor = null;
                         for (int i = 0; i < StageScript.Instance.Survivors.Count; i++)
                         {
                             SurvivorController incomingSurvivor = StageScript.Instance.Survivors[i];
@@ -127,39 +127,39 @@ namespace BetterCreatureAI
                                 if (StageScript.Instance.IsFinale || incomingSurvivor.Data.IsMarked || UnityEngine.Vector3.Distance(incomingSurvivor.transform.position, __instance.Controller.transform.position) * incomingSurvivor.Data.Stealth / __instance.Controller.Data.Instinct < 15f)
                                 {
                                     float incomingSurvivorDistance = 0;
-                                    float previousSurvivorDistance = 0;
+                                    float closestSurvivorDistance = 0;
                                     // The first eligible survivor is taken outright, and each
                                     // later one is compared with the current best by path length.
                                     // Each comparison waits for two path computations, so one scan
                                     // spans several frames.
-                                    if (previousSurvivor != null)
+                                    if (closestSurvivor != null)
                                     {
-                                        yield return Plugin.Instance.StartCoroutine(Distance(__instance.Controller.transform.position, previousSurvivor.transform.position, delegate (float calculatedDistance)
+                                        yield return Plugin.Instance.StartCoroutine(Distance(__instance.Controller.transform.position, closestSurvivor.transform.position, delegate (float calculatedDistance)
                                         {
-                                            previousSurvivorDistance = calculatedDistance;
+                                            closestSurvivorDistance = calculatedDistance;
                                         }));
                                         yield return Plugin.Instance.StartCoroutine(Distance(__instance.Controller.transform.position, incomingSurvivor.transform.position, delegate (float calculatedDistance)
                                         {
                                             incomingSurvivorDistance = calculatedDistance;
                                         }));
                                         // On a tie the earlier survivor is kept.
-                                        if (incomingSurvivorDistance < previousSurvivorDistance)
+                                        if (incomingSurvivorDistance < closestSurvivorDistance)
                                         {
-                                            previousSurvivor = StageScript.Instance.Survivors[i];
+                                            closestSurvivor = StageScript.Instance.Survivors[i];
                                         }
                                     }
                                     else
                                     {
-                                        previousSurvivor = StageScript.Instance.Survivors[i];
+                                        closestSurvivor = StageScript.Instance.Survivors[i];
                                     }
                                 }
                             }
                         }
                         // If no survivor was eligible, the previous target stays in place rather
                         // than being cleared.
-                        if (previousSurvivor != null)
+                        if (closestSurvivor != null)
                         {
-                            targetSurvivor(__instance) = previousSurvivor;
+                            targetSurvivor(__instance) = closestSurvivor;
                         }
                         // Any target switches the bot into pursuit, which Think's
                         // PATHING_TO_SURVIVOR loop picks up.
@@ -170,15 +170,15 @@ namespace BetterCreatureAI
                         float distance = 0;
                         if (targetSurvivor(__instance) != null)
                         {
-                            yield return Plugin.Instance.StartCoroutine(Distance(__instance.Controller.transform.position, targetSurvivor(__instance).transform.position, delegate (float _distance)
+                            yield return Plugin.Instance.StartCoroutine(Distance(__instance.Controller.transform.position, targetSurvivor(__instance).transform.position, delegate (float calculatedDistance)
                             {
-                                distance = _distance;
+                                distance = calculatedDistance;
                             }));
                         }
                         // Waits a quarter second between scans, so the target is reconsidered at
                         // most four times a second, plus the time spent on path computations.
                         yield return new UnityEngine.WaitForSeconds(0.25f);
-                        previousSurvivor = null;
+                        closestSurvivor = null;
                     }
                 }
             }
@@ -221,8 +221,7 @@ namespace BetterCreatureAI
                     }
                     else
                     {
-                        float distance = 0;
-                        __instance.Controller.GetNearestCatchableSurvivor(true, out distance);
+                        __instance.Controller.GetNearestCatchableSurvivor(true, out _);
                         if (!__instance.Controller.Data.IsCatchingOrTeleporting)
                         {
                             SurvivorController currentSurvivor = null;
