@@ -21,36 +21,36 @@ namespace BetterCreatureAI.Prefixes
         {
             if (!StageScript.Instance.IsPlayState)
                 return false;
-            Vector3? vector3 = null;
+            Vector3? destination = null;
             if (___currentPath != null)
             {
-                vector3 = new Vector3?(___currentPath.vectorPath[___currentWaypoint]);
+                destination = ___currentPath.vectorPath[___currentWaypoint];
                 if (Vector2.Distance(__instance.transform.position._XZ(), ___currentPath.vectorPath[___currentWaypoint]._XZ()) < 0.5f)
                 {
-                    ___currentWaypoint = ___currentWaypoint + 1;
+                    ___currentWaypoint++;
                     if (___currentWaypoint >= ___currentPath.vectorPath.Count)
                     {
                         ___currentWaypoint = 0;
                         ___currentPath = null;
-                        vector3 = null;
+                        destination = null;
                     }
                 }
             }
-            if (vector3 == null && ___targetPosition.HasValue && Vector2.Distance(__instance.transform.position._XZ(), ___targetPosition.Value._XZ()) > 0.1f)
-                vector3 = new Vector3?(___targetPosition.Value);
-            if (vector3.HasValue)
+            if (destination == null && ___targetPosition.HasValue && Vector2.Distance(__instance.transform.position._XZ(), ___targetPosition.Value._XZ()) > 0.1f)
+                destination = ___targetPosition.Value;
+            if (destination.HasValue)
             {
                 // The speed eases toward Speed with a 0.25 smoothing time. The flattened,
                 // normalized direction is scaled by it and turned into local space, so movement
                 // holds the sideways and forward components.
                 ___targetSpeed = Mathf.SmoothDamp(___targetSpeed, ___Speed, ref ___targetSpeedVel, 0.25f);
-                Vector3 vector = vector3.Value - __instance.transform.position;
-                vector.y = 0f;
-                vector.Normalize();
-                vector *= ___targetSpeed;
-                Vector3 vector2 = __instance.transform.InverseTransformDirection(vector);
-                ___movement = new Vector2(vector2.x, vector2.z);
-                ___aim = new Vector2(___movement.x * 3f, vector2.y * 2f);
+                Vector3 direction = destination.Value - __instance.transform.position;
+                direction.y = 0f;
+                direction.Normalize();
+                direction *= ___targetSpeed;
+                Vector3 localDirection = __instance.transform.InverseTransformDirection(direction);
+                ___movement = new Vector2(localDirection.x, localDirection.z);
+                ___aim = new Vector2(___movement.x * 3f, localDirection.y * 2f);
             }
             else
                 ___targetSpeed = 0f;
@@ -59,7 +59,7 @@ namespace BetterCreatureAI.Prefixes
     }
     public static class IntroScript
     {
-        public static System.Collections.IEnumerator _()
+        public static System.Collections.IEnumerator SkipFrame()
         {
             yield return null;
             yield break;
@@ -73,7 +73,7 @@ namespace BetterCreatureAI.Prefixes
         {
             (__instance as MonoBehaviour).gameObject.SendMessage("OnIntroFinished", SendMessageOptions.DontRequireReceiver);
             (__instance as MonoBehaviour).enabled = false;
-            __result = _();
+            __result = SkipFrame();
             return false;
         }
     }
