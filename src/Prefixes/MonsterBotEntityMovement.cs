@@ -29,11 +29,11 @@ namespace BetterCreatureAI.Prefixes
         {
             if (StageScript.Instance.IsPlayState)
             {
-                var dizzySurvivors = StageScript.Instance.Survivors.FindAll(survivor => survivor.GetComponent<FixedSlamEffectScript>() != null);
-                var fixedSlamEffect = dizzySurvivors.Count > 0 ? dizzySurvivors.OrderBy(survivor => Vector3.Distance(__instance.Controller.transform.position, survivor.transform.position)).First() : null;
-                if (fixedSlamEffect != null)
+                var slammedSurvivors = StageScript.Instance.Survivors.FindAll(survivor => survivor.GetComponent<FixedSlamEffectScript>() != null);
+                var slammedSurvivor = slammedSurvivors.Count > 0 ? slammedSurvivors.OrderBy(survivor => Vector3.Distance(__instance.Controller.transform.position, survivor.transform.position)).First() : null;
+                if (slammedSurvivor != null)
                 {
-                    if (Vector3.Distance(__instance.Controller.transform.position, fixedSlamEffect.transform.position) < 10f)
+                    if (Vector3.Distance(__instance.Controller.transform.position, slammedSurvivor.transform.position) < 10f)
                     {
                         __instance.Controller.Data.PlayerGrabbed((int)PlayerGrabScript.PlayerGra.STUNNED);
                     }
