@@ -17,7 +17,6 @@ namespace BetterCreatureAI
         {
             LastState = -1;
             Iterations = 0;
-            LastState = -1;
             Cooldown = 0;
         }
     }
